@@ -15,14 +15,14 @@ namespace Lanrelio.Reporting.Telerik.Extensions.Tests
         [Fact]
         public void JsonTextGivesOneTableTypedByTheFirstRecord()
         {
-            var ds = JsonDataProvider.getData("[{\"i\":1,\"d\":1.5,\"b\":true,\"s\":\"a\",\"n\":null,\"o\":{\"x\":1},\"a\":[1,2]},"
-                + "{\"i\":2,\"d\":2.5,\"b\":false,\"s\":\"b\",\"n\":\"c\",\"o\":{},\"a\":[]}]");
+            var ds = JsonDataProvider.getData("[{\"i\":1,\"d\":1.5,\"b\":true,\"s\":\"a\",\"n\":null,\"o\":{\"x\":1},\"a\":[1,2],\"when\":\"2020-01-02T03:04:05\"},"
+                + "{\"i\":2,\"d\":2.5,\"b\":false,\"s\":\"b\",\"n\":\"c\",\"o\":{},\"a\":[],\"when\":\"2021-01-02\"}]");
 
             var dt = Assert.Single(ds.Tables.Cast<DataTable>());
-            Assert.Equal(new[] { "i", "d", "b", "s", "n", "o", "a" }, dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            Assert.Equal(new[] { typeof(long), typeof(double), typeof(bool), typeof(string), typeof(string), typeof(string), typeof(string) }, dt.Columns.Cast<DataColumn>().Select(c => c.DataType));
-            Assert.Equal(new object[] { 1L, 1.5, true, "a", DBNull.Value, "{\"x\":1}", "[1,2]" }, dt.Rows[0].ItemArray);
-            Assert.Equal(new object[] { 2L, 2.5, false, "b", "c", "{}", "[]" }, dt.Rows[1].ItemArray);
+            Assert.Equal(new[] { "i", "d", "b", "s", "n", "o", "a", "when" }, dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new[] { typeof(long), typeof(double), typeof(bool), typeof(string), typeof(string), typeof(string), typeof(string), typeof(string) }, dt.Columns.Cast<DataColumn>().Select(c => c.DataType));
+            Assert.Equal(new object[] { 1L, 1.5, true, "a", DBNull.Value, "{\"x\":1}", "[1,2]", "2020-01-02T03:04:05" }, dt.Rows[0].ItemArray);
+            Assert.Equal(new object[] { 2L, 2.5, false, "b", "c", "{}", "[]", "2021-01-02" }, dt.Rows[1].ItemArray);
 
             Assert.Equal(1, JsonDataProvider.getData("{\"i\":1}").Tables[0].Rows.Count);
             var empty = Assert.Single(JsonDataProvider.getData("[]").Tables.Cast<DataTable>());
